@@ -66,7 +66,7 @@ namespace WFR2025
             m_cInternal = new WfrInternal(nCreateType);
             m_cInternal.SetTempPath();
             // LogStart here pairs with LogEnd in Dispose.
-            _ = m_cInternal.LogStart();
+            m_cInternal.LogStart();
 
             return;
         }
@@ -91,7 +91,7 @@ namespace WFR2025
             // Afterwards the error getters return "" and 0.
             if (m_cInternal != null)
             {
-                _ = m_cInternal.LogEnd();
+                m_cInternal.LogEnd();
                 m_cInternal.Dispose();
             }
             m_cInternal = null;
