@@ -120,17 +120,24 @@ static int Clear(WFROBJ *o)
 	return 0;
 }
 
-static int Add(WFROBJ *o, const char *sKey, const char *sValue, const char *sFormat, ...)
+/* The line of the key, or NULL. */
+static WFRLINE *Find(WFROBJ *o, const char *sKey)
 {
-	WFRLINE *pLine = NULL;
-	va_list args;
 	int i;
 
-	for (i = 0; sKey && i < o->nLines && pLine == NULL; i++)
+	for (i = 0; i < o->nLines; i++)
 	{
 		if (o->pLines[i].sKey && strcmp(o->pLines[i].sKey, sKey) == 0)
-			pLine = &o->pLines[i];
+			return &o->pLines[i];
 	}
+	return NULL;
+}
+
+static int Add(WFROBJ *o, const char *sKey, const char *sValue, const char *sFormat, ...)
+{
+	WFRLINE *pLine = sKey ? Find(o, sKey) : NULL;
+	va_list args;
+
 	if (pLine == NULL)
 	{
 		o->pLines = realloc(o->pLines, (o->nLines + 1) * sizeof(WFRLINE));
@@ -169,14 +176,9 @@ static int Pair(WFROBJ *o, const char *sSwitch, const WCHAR *sName, const WCHAR 
 
 static const char *Value(WFROBJ *o, const char *sKey)
 {
-	int i;
+	WFRLINE *pLine = Find(o, sKey);
 
-	for (i = 0; i < o->nLines; i++)
-	{
-		if (o->pLines[i].sKey && strcmp(o->pLines[i].sKey, sKey) == 0)
-			return o->pLines[i].sValue;
-	}
-	return NULL;
+	return pLine ? pLine->sValue : NULL;
 }
 
 static int Missing(WFROBJ *o, const WCHAR *sFile)
@@ -415,18 +417,6 @@ int Wfr_FreeData(void *hWfrObj, void **ppData)
 }
 
 /* The viewer window draws nothing: it is a place and a visibility in the listing. */
-void *Wfr_CreateWindow(void *hWfrObj, void *hWndParent, int nX, int nY, int nWidth, int nHeight)
-{
-	WFROBJ *o = Obj(hWfrObj);
-
-	o->bWindow = o->bVisible = 1;
-	o->nX = nX;
-	o->nY = nY;
-	o->nWidth = nWidth;
-	o->nHeight = nHeight;
-	return o;
-}
-
 int Wfr_MoveWindow(void *hWfrObj, int nX, int nY, int nWidth, int nHeight)
 {
 	WFROBJ *o = Obj(hWfrObj);
@@ -436,6 +426,15 @@ int Wfr_MoveWindow(void *hWfrObj, int nX, int nY, int nWidth, int nHeight)
 	o->nWidth = nWidth;
 	o->nHeight = nHeight;
 	return 0;
+}
+
+void *Wfr_CreateWindow(void *hWfrObj, void *hWndParent, int nX, int nY, int nWidth, int nHeight)
+{
+	WFROBJ *o = Obj(hWfrObj);
+
+	o->bWindow = o->bVisible = 1;
+	Wfr_MoveWindow(o, nX, nY, nWidth, nHeight);
+	return o;
 }
 
 int Wfr_ShowWindow(void *hWfrObj, int dwShowWindow)
