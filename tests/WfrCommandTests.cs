@@ -11,22 +11,14 @@ namespace WFR2025.Tests
     /// <summary>
     /// WfrCommand through the engine program stand-in, which writes a listing of its arguments.
     /// </summary>
-    public class WfrCommandTests : IDisposable
+    public class WfrCommandTests : WfrTestBase
     {
-        private readonly string m_sDir = Directory.CreateTempSubdirectory("wfrtest").FullName;
         private readonly WfrCommand m_cCommand = new WfrCommand();
 
-        public void Dispose()
+        public override void Dispose()
         {
             m_cCommand.Dispose();
-            Directory.Delete(m_sDir, true);
-        }
-
-        private string NewReport(string sName)
-        {
-            string sFile = Path.Combine(m_sDir, sName);
-            File.WriteAllText(sFile, "report");
-            return sFile;
+            base.Dispose();
         }
 
         private string Listing()
@@ -37,7 +29,7 @@ namespace WFR2025.Tests
         [Fact]
         public void Open_WritesFileAndCredentials()
         {
-            string sFile = NewReport("a b.wfr");
+            string sFile = NewFile("a b.wfr");
 
             m_cCommand.Open("\"" + sFile + "\"", "user", "pass");
             Assert.Contains("/f \"" + sFile + "\"\n/user \"user\"\n/passwd \"pass\"\n", Listing());
@@ -51,7 +43,7 @@ namespace WFR2025.Tests
         [Fact]
         public void Close_EmptiesWhatCameBefore()
         {
-            m_cCommand.Open(NewReport("r.wfr"));
+            m_cCommand.Open(NewFile("r.wfr"));
             m_cCommand.SetTitle("old");
             m_cCommand.Close();
             m_cCommand.Create();
@@ -84,7 +76,7 @@ namespace WFR2025.Tests
         public void PrintOut_AppendsToTheSpoolFile()
         {
             string sPrinter = "printer " + Guid.NewGuid().ToString("N");
-            string sSpool = Path.Combine(Environment.GetEnvironmentVariable("WFR_SPOOL") ?? Directory.GetCurrentDirectory(), sPrinter + ".prn");
+            string sSpool = SpoolFile(sPrinter);
             m_cCommand.SetTitle("t");
 
             try

@@ -8,22 +8,14 @@ namespace WFR2025.Tests
     /// <summary>
     /// WfrControl through the kernel32 and engine library stand-ins; the library lists its state.
     /// </summary>
-    public class WfrControlTests : IDisposable
+    public class WfrControlTests : WfrTestBase
     {
-        private readonly string m_sDir = Directory.CreateTempSubdirectory("wfrtest").FullName;
         private readonly WfrControl m_cControl = new WfrControl();
 
-        public void Dispose()
+        public override void Dispose()
         {
             m_cControl.Dispose();
-            Directory.Delete(m_sDir, true);
-        }
-
-        private string NewFile(string sName)
-        {
-            string sFile = Path.Combine(m_sDir, sName);
-            File.WriteAllText(sFile, "report");
-            return sFile;
+            base.Dispose();
         }
 
         private string Saved(WfrControl cControl)
@@ -112,7 +104,7 @@ namespace WFR2025.Tests
         public void Outputs_WriteTheListingToFilesAndSpool()
         {
             string sPrinter = "printer " + Guid.NewGuid().ToString("N");
-            string sSpool = Path.Combine(Environment.GetEnvironmentVariable("WFR_SPOOL") ?? Directory.GetCurrentDirectory(), sPrinter + ".prn");
+            string sSpool = SpoolFile(sPrinter);
             string sPdf = Path.Combine(m_sDir, "out.pdf");
             string sFile = Path.Combine(m_sDir, "out.tif");
             m_cControl.SetTitle("t");
