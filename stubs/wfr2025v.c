@@ -11,7 +11,7 @@
 static const char *s_aSwitch[] = { "/f", "/user", "/passwd", "/add", "/t", "/o", "/po", "/v", "/d",
 	"/p", "/p1", "/p2", "/p8", "/p9", "/po+", "/pf", "/pdf", "/pdf_option", "/rf", "/2025S", NULL };
 
-/* 1 for a switch that WfrCommand writes, 2 for another token of a switch's shape, else 0. */
+/* 1 for a switch that WfrCommand writes, else 0: any other token is a value, whatever its shape. */
 static int IsSwitch(const char *sToken)
 {
 	int i;
@@ -27,7 +27,7 @@ static int IsSwitch(const char *sToken)
 			return 1;
 		}
 	}
-	return (sToken[0] == '/' && sToken[1] != 0 && strspn(sToken + 1, "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789_+") == strlen(sToken + 1)) ? 2 : 0;
+	return 0;
 }
 
 /* Writes the one-line message to the /rf file and returns the exit code. */
@@ -60,8 +60,6 @@ int main(int argc, char **argv)
 			sSwitch = argv[i];
 			nValue = 0;
 			break;
-		case 2:
-			return Fail(argv[argc - 1], 1, "Unknown switch", argv[i]);
 		default:
 			sList = wfr_cat(wfr_cat(wfr_cat(sList, " \""), argv[i]), "\"");
 			/* The first value of a switch names its file or printer. */
