@@ -53,26 +53,23 @@ int main(int argc, char **argv)
 	}
 	for (i = 1; i < argc - 2; i++)
 	{
-		switch (IsSwitch(argv[i]))
+		if (IsSwitch(argv[i]))
 		{
-		case 1:
 			sList = wfr_cat(wfr_cat(sList, i > 1 ? "\n" : ""), argv[i]);
 			sSwitch = argv[i];
 			nValue = 0;
-			break;
-		default:
-			sList = wfr_cat(wfr_cat(wfr_cat(sList, " \""), argv[i]), "\"");
-			/* The first value of a switch names its file or printer. */
-			if (nValue++ == 0)
-			{
-				if (strcmp(sSwitch, "/f") == 0)
-					sFile = argv[i];
-				else if (strcmp(sSwitch, "/pdf") == 0 || strcmp(sSwitch, "/pf") == 0 || (sSwitch[1] == 's' && sSwitch[2] != 0))
-					sOutput = argv[i];
-				else if (sSwitch[1] == 'p' && (sSwitch[2] == 0 || isdigit((unsigned char)sSwitch[2])))
-					sPrinter = argv[i];
-			}
-			break;
+			continue;
+		}
+		sList = wfr_cat(wfr_cat(wfr_cat(sList, " \""), argv[i]), "\"");
+		/* The first value of a switch names its file or printer. */
+		if (nValue++ == 0)
+		{
+			if (strcmp(sSwitch, "/f") == 0)
+				sFile = argv[i];
+			else if (strcmp(sSwitch, "/pdf") == 0 || strcmp(sSwitch, "/pf") == 0 || (sSwitch[1] == 's' && sSwitch[2] != 0))
+				sOutput = argv[i];
+			else if (sSwitch[1] == 'p' && (sSwitch[2] == 0 || isdigit((unsigned char)sSwitch[2])))
+				sPrinter = argv[i];
 		}
 	}
 	sList = wfr_cat(sList, "\n");
