@@ -11,7 +11,7 @@ namespace WFR2025
     /// </summary>
     public class WfrControl : IDisposable
     {
-        [DllImport("kernel32.dll", EntryPoint = "LoadLibrary", SetLastError = true)]
+        [DllImport("kernel32.dll", EntryPoint = "LoadLibrary", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern IntPtr LoadLibrary(string lpFileName);
 
         [DllImport("kernel32.dll", EntryPoint = "GetProcAddress", SetLastError = true)]
@@ -110,10 +110,14 @@ namespace WFR2025
                 }
                 if(sWfrDir == null || sWfrDir.Length <= 0)
                 {
-                    // A bare file name leaves the lookup to the Windows DLL search order.
+                    // A bare file name leaves the lookup to the Windows DLL search order, less the
+                    // current folder, which SetDllDirectoryW takes out below.
                     sWfrDir = @"wfr2025c.dll";
                 }
             }
+            // An empty folder takes the current folder out of the DLL search order, so that neither
+            // the library nor the libraries it needs are loaded from there.
+            SetDllDirectoryW("");
             // A load failure throws with the attempted path in the message; no delegate has been
             // bound yet.
             m_hDllHandle = LoadLibrary(sWfrDir);
