@@ -353,6 +353,12 @@ namespace WFR2025
                 return m_cInternal.SetError(MyCode, -1, "Missing arguments.");
             }
 
+            // A null argument after sInfo1 counts as empty, so it is written as "" when a later one
+            // is given.
+            sInfo2 = sInfo2 ?? "";
+            sOption = sOption ?? "";
+            sImageFolder = sImageFolder ?? "";
+            sWhere = sWhere ?? "";
             // nType is written as a bare number, while the name and sInfo1 are quoted with inner
             // quotes doubled. For example, name a"b becomes "a""b".
             m_sWfrCommand = m_sWfrCommand + string.Format("/d \"{0}\" {1} \"{2}\" ", sName.Replace("\"", "\"\""), nType, sInfo1.Replace("\"", "\"\""));
@@ -410,7 +416,7 @@ namespace WFR2025
             m_cInternal.InitError();                                                                               // Add 2021/07/
             m_cInternal.OutPutLog(MyCode, 0, sPrinterName);                                                                            // Add 2023/08/04
             // The printer name and /po+ are always written, quoted even when empty.
-            return RunCommand(m_sWfrCommand + "/p " + "\"" + sPrinterName.Replace("\"", "\"\"") + "\" /po+ \"" + sOptions.Replace("\"", "\"\"") + "\" ");
+            return RunCommand(m_sWfrCommand + "/p " + "\"" + ((sPrinterName == null) ? "" : sPrinterName.Replace("\"", "\"\"")) + "\" /po+ \"" + ((sOptions == null) ? "" : sOptions.Replace("\"", "\"\"")) + "\" ");
         }
 
         /// <summary>
@@ -479,8 +485,8 @@ namespace WFR2025
             m_cInternal.InitError();                                                                               // Add 2021/07/28
             m_cInternal.OutPutLog(MyCode, 0, sFile);                                                                                    // Add 2023/08/04
             // A null file gives an empty quoted path, and /pdf_option is always written even when
-            // sOptions is empty.
-            return RunCommand(m_sWfrCommand + "/pdf " + "\"" + ((sFile == null) ? "" : sFile.Replace("\"", "\"\"")) + "\" /pdf_option \"" + sOptions.Replace("\"", "\"\"") + "\" ");
+            // sOptions is empty or null.
+            return RunCommand(m_sWfrCommand + "/pdf " + "\"" + ((sFile == null) ? "" : sFile.Replace("\"", "\"\"")) + "\" /pdf_option \"" + ((sOptions == null) ? "" : sOptions.Replace("\"", "\"\"")) + "\" ");
         }
 
         /// <summary>
