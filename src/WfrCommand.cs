@@ -59,7 +59,7 @@ namespace WFR2025
         /// <param name="nCreateType"></param>
         /// <returns>void</returns>
         // Add 2025/01/23
-        public WfrCommand(int nCreateType = 0)
+        public WfrCommand(int nCreateType = CT.CLIENT)
         {
             // The create type is kept for RunCommand, where type 1 selects the copy of the program
             // in the system folder.
@@ -769,7 +769,7 @@ namespace WFR2025
                 // With create type 1, wfr2025v.exe in the system folder is used.
                 // Otherwise wfr2025v.exe is looked for beside this assembly, then in the client folder under %LOCALAPPDATA%,
                 // and finally the one in the environment variable "Path" is used.
-                if (m_cInternal.GetCreateType() == 1)
+                if (m_cInternal.GetCreateType() == CT.SERVER)
                 {
                     // Create type 1 skips the search below and uses only the copy in the system
                     // folder.

@@ -36,7 +36,7 @@ namespace WFR2025
         /// object; any other value searches several folders and creates a client object.
         /// Construction throws when the library or any eagerly bound export cannot be found.
         /// </summary>
-        public WfrControl(int nCreateType = 0)
+        public WfrControl(int nCreateType = CT.CLIENT)
         {
             string sWfrDir = null;
 
@@ -55,7 +55,7 @@ namespace WFR2025
 
             // Type 1 takes the copy in the Windows system directory without checking that it
             // exists; LoadLibrary reports a missing file.
-            if(nCreateType == 1)
+            if(nCreateType == CT.SERVER)
             {		//Create from Wfr File
                 sWfrDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "wfr2025c.dll");
             }
@@ -236,7 +236,7 @@ namespace WFR2025
             {
                 // Type 1 creates a server object and any other value a client object. Either way
                 // the handle is released only through Wfr_DeleteObject in DeleteObject.
-                if (nCreateType == 1)
+                if (nCreateType == CT.SERVER)
                 {
                     m_hWfrHandle = DLL_CreateServer();
                 }

@@ -108,7 +108,7 @@ namespace WFR2025
 			// or value, a non-string value or any read failure falls back to the system temp
 			// folder below.
 			m_sTempPath = "";
-			if (m_nCreateType == 1)
+			if (m_nCreateType == CT.SERVER)
 			{
 				try
 				{
@@ -283,7 +283,7 @@ namespace WFR2025
 			m_nLogFlags = 0;
 			try
 			{
-				if (m_nCreateType == 1)
+				if (m_nCreateType == CT.SERVER)
 				{
 					root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 					key = root.OpenSubKey("SOFTWARE\\ELRIRIO DESIGN\\Wonderful Report 2025 Server");
@@ -319,7 +319,7 @@ namespace WFR2025
 						// Explicit values replace the caller's line here, giving codes 1000263,
 						// 1000266 and 1000270.
 						OutPutLog(MyCode, 0, "\"" + ts.Location + "\"", String.Format("{0},\"{1}\"", ts.GetName().Version, Environment.UserName), 263);
-						if (m_nCreateType == 1)
+						if (m_nCreateType == CT.SERVER)
 							OutPutLog(MyCode, 0, "Mode=Server", String.Format("Flags={0}", m_nLogFlags), 266);
 						else
 							OutPutLog(MyCode, 0, "Mode=Client", String.Format("Flags={0}", m_nLogFlags), 270);
