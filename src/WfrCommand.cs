@@ -721,15 +721,15 @@ namespace WFR2025
             // An nImageType other than 0 to 2 adds no ImageType entry. Every entry starts with ";"
             // as separator. For example, page 3, PNG, 800 by 600 and empty sOption give
             // ";ImageType=PNG;ImageMaxWidth=800;ImageMaxHeight=600;Range=3".
-            if (nImageType == 0)
+            if (nImageType == IMAGETYPE.PNG)
             {
                 sOption = sOption + ";ImageType=PNG";
             }
-            else if (nImageType == 1)
+            else if (nImageType == IMAGETYPE.JPEG)
             {
                 sOption = sOption + ";ImageType=JPEG";
             }
-            else if (nImageType == 2)
+            else if (nImageType == IMAGETYPE.TIFF)
             {
                 sOption = sOption + ";ImageType=TIFF";
             }

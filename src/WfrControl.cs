@@ -1395,19 +1395,19 @@ namespace WFR2025
                 // ";ImageType=JPEG;ImageMaxWidth=800;ImageMaxHeight=600;Range=2".
                 switch (nImageType)
                 {
-                case 0:
+                case IMAGETYPE.PNG:
                     sOption += ";ImageType=PNG";
                     break;
-                case 1:
+                case IMAGETYPE.JPEG:
                     sOption += ";ImageType=JPEG";
                     break;
-                case 2:
+                case IMAGETYPE.TIFF:
                     sOption += ";ImageType=TIFF";
                     break;
                 }
                 sOption = sOption + ";ImageMaxWidth=" + nMaxWidth.ToString();
                 sOption = sOption + ";ImageMaxHeight=" + nMaxHeight.ToString();
-                sOption = sOption + ";Range=" + (nPage).ToString();
+                sOption = sOption + ";Range=" + nPage.ToString();
                 // The mode is fixed at 90 here, while GetFileImage passes the caller's mode to the
                 // same export.
                 nResult = DLL_GetImage(this.m_hWfrHandle, 90, sOption, out hDataPtr, out nDataSize);
