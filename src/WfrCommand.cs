@@ -436,17 +436,17 @@ namespace WFR2025
             // any other mode returns -1 before anything runs.
             switch (nMode)
             {
-                case 0:
-                case 20:
+                case PM.NORMAL:
+                case PM.FILE:
                     nMode = 2;
                     break;
-                case 10:
+                case PM.PDF:
                     nMode = 1;
                     break;
-                case 80:
+                case PM.TIFF:
                     nMode = 8;
                     break;
-                case 90:
+                case PM.IMAGE:
                     nMode = 9;
                     break;
                 default:
@@ -736,8 +736,8 @@ namespace WFR2025
             sOption = sOption + ";ImageMaxWidth=" + nMaxWidth.ToString();
             sOption = sOption + ";ImageMaxHeight=" + nMaxHeight.ToString();
             sOption = sOption + ";Range=" + nPage.ToString();
-            // Mode 90 maps to /p9 in FileOut.
-            return GetFileImage(90, sOption);
+            // PM.IMAGE (90) maps to /p9 in FileOut.
+            return GetFileImage(PM.IMAGE, sOption);
         }
 
         #endregion

@@ -1408,9 +1408,9 @@ namespace WFR2025
                 sOption = sOption + ";ImageMaxWidth=" + nMaxWidth.ToString();
                 sOption = sOption + ";ImageMaxHeight=" + nMaxHeight.ToString();
                 sOption = sOption + ";Range=" + nPage.ToString();
-                // The mode is fixed at 90 here, while GetFileImage passes the caller's mode to the
-                // same export.
-                nResult = DLL_GetImage(this.m_hWfrHandle, 90, sOption, out hDataPtr, out nDataSize);
+                // The mode is fixed at PM.IMAGE here, while GetFileImage passes the caller's mode to
+                // the same export.
+                nResult = DLL_GetImage(this.m_hWfrHandle, PM.IMAGE, sOption, out hDataPtr, out nDataSize);
             }
             catch (Exception e)
             {
