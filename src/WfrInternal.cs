@@ -191,7 +191,7 @@ namespace WFR2025
 					sDir += "\\";
 				}
 			}
-			return sDir + sBaseName + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff_") + string.Format("{0}_{1:###}", System.Threading.Thread.CurrentThread.ManagedThreadId, m_nTempFileIndex) + sExt; ;
+			return sDir + sBaseName + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff_") + string.Format("{0}_{1:###}", System.Threading.Thread.CurrentThread.ManagedThreadId, m_nTempFileIndex) + sExt;
 		}
 		#endregion
 
@@ -315,10 +315,10 @@ namespace WFR2025
 						// with a .log extension.
 						m_sLogFile = GetUniqueFileName(strValue, null, ".log");
 
-						Assembly ts = Assembly.GetExecutingAssembly();
+						Assembly cAssembly = Assembly.GetExecutingAssembly();
 						// Explicit values replace the caller's line here, giving codes 1000263,
 						// 1000266 and 1000270.
-						OutPutLog(MyCode, 0, "\"" + ts.Location + "\"", String.Format("{0},\"{1}\"", ts.GetName().Version, Environment.UserName), 263);
+						OutPutLog(MyCode, 0, "\"" + cAssembly.Location + "\"", String.Format("{0},\"{1}\"", cAssembly.GetName().Version, Environment.UserName), 263);
 						if (m_nCreateType == CT.SERVER)
 							OutPutLog(MyCode, 0, "Mode=Server", String.Format("Flags={0}", m_nLogFlags), 266);
 						else
