@@ -38,7 +38,7 @@ namespace WFR2025
         /// </summary>
         public WfrControl(int nCreateType = CT.CLIENT)
         {
-            string sWfrDir = null;
+            string sWfrPath = null;
 
             try
             {
@@ -50,69 +50,69 @@ namespace WFR2025
             }
             catch
             {
-                throw new System.Exception("Unknown error." + "\r\n" + sWfrDir);
+                throw new System.Exception("Unknown error." + "\r\n" + sWfrPath);
             }
 
             // Type 1 takes the copy in the Windows system directory without checking that it
             // exists; LoadLibrary reports a missing file.
             if(nCreateType == CT.SERVER)
             {		//Create from Wfr File
-                sWfrDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "wfr2025c.dll");
+                sWfrPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "wfr2025c.dll");
             }
             else
             { 		//Create from dotnet Class
-                // sWfrDir is always null at this point, so this block always runs. The assembly
+                // sWfrPath is always null at this point, so this block always runs. The assembly
                 // folder is searched first, then the per-user local application data folder, then
                 // the bare file name.
-                if(sWfrDir == null || sWfrDir.Length <= 0)
+                if(sWfrPath == null || sWfrPath.Length <= 0)
                 {
-                    sWfrDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    if(sWfrDir != null && sWfrDir.Length > 0)
+                    sWfrPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    if(sWfrPath != null && sWfrPath.Length > 0)
                     {
                         // The subfolder must match the process bitness, because a 32-bit process
                         // cannot load a 64-bit DLL and a 64-bit process cannot load a 32-bit one.
                         if(Environment.Is64BitProcess == false)
                         { 		//Windows32bit
-                            sWfrDir = Path.Combine(sWfrDir, @"x86\wfr2025c.dll");
+                            sWfrPath = Path.Combine(sWfrPath, @"x86\wfr2025c.dll");
                         }
                         else
                         { 		//Win64 or Other(WIndows7用)
-                            sWfrDir = Path.Combine(sWfrDir, @"x64\wfr2025c.dll");
+                            sWfrPath = Path.Combine(sWfrPath, @"x64\wfr2025c.dll");
                         }
                         // A missing candidate is cleared so that the next location is tried
                         // instead of failing in LoadLibrary.
-                        if(File.Exists(sWfrDir) == false)
+                        if(File.Exists(sWfrPath) == false)
                         {
-                            sWfrDir = null;
+                            sWfrPath = null;
                         }
                     }
                 }
-                if(sWfrDir == null || sWfrDir.Length <= 0)
+                if(sWfrPath == null || sWfrPath.Length <= 0)
                 {
-                    sWfrDir = Environment.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\ELRIRIO DESIGN\Wonderful Report 2025 Client");
-                    if(sWfrDir != null && sWfrDir.Length > 0)
+                    sWfrPath = Environment.ExpandEnvironmentVariables(@"%LOCALAPPDATA%\ELRIRIO DESIGN\Wonderful Report 2025 Client");
+                    if(sWfrPath != null && sWfrPath.Length > 0)
                     {
                         // In this folder, 32-bit processes look in an x86 subfolder, while 64-bit
                         // processes look for the file in the folder itself.
                         if(Environment.Is64BitProcess == false)
                         { 		//Windows32bit
-                            sWfrDir = Path.Combine(sWfrDir, @"x86\wfr2025c.dll");
+                            sWfrPath = Path.Combine(sWfrPath, @"x86\wfr2025c.dll");
                         }
                         else
                         { 		//Win64 or Other(WIndows7用)
-                            sWfrDir = Path.Combine(sWfrDir, @"wfr2025c.dll");
+                            sWfrPath = Path.Combine(sWfrPath, @"wfr2025c.dll");
                         }
-                        if(File.Exists(sWfrDir) == false)
+                        if(File.Exists(sWfrPath) == false)
                         {
-                            sWfrDir = null;
+                            sWfrPath = null;
                         }
                     }
                 }
-                if(sWfrDir == null || sWfrDir.Length <= 0)
+                if(sWfrPath == null || sWfrPath.Length <= 0)
                 {
                     // A bare file name leaves the lookup to the Windows DLL search order, less the
                     // current folder, which SetDllDirectoryW takes out below.
-                    sWfrDir = @"wfr2025c.dll";
+                    sWfrPath = @"wfr2025c.dll";
                 }
             }
             // An empty folder takes the current folder out of the DLL search order, so that neither
@@ -120,10 +120,10 @@ namespace WFR2025
             SetDllDirectoryW("");
             // A load failure throws with the attempted path in the message; no delegate has been
             // bound yet.
-            m_hDllHandle = LoadLibrary(sWfrDir);
+            m_hDllHandle = LoadLibrary(sWfrPath);
             if(m_hDllHandle == IntPtr.Zero)
             {
-                throw new System.Exception("wfr2025c.dll could not be accessed." + "\r\n" + sWfrDir);
+                throw new System.Exception("wfr2025c.dll could not be accessed." + "\r\n" + sWfrPath);
             }
             // Every export except Wfr_GetImage and Wfr_GetVariableM is bound here. If any one is
             // missing, GetDllFunc throws and construction fails.
