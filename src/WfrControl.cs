@@ -230,8 +230,6 @@ namespace WFR2025
         /// </summary>
         private bool CreateObject(int nCreateType)
         {
-            bool bResult = false;
-
             try
             {
                 // Type 1 creates a server object and any other value a client object. Either way
@@ -248,13 +246,13 @@ namespace WFR2025
                 if (m_hWfrHandle == IntPtr.Zero)
                 {
                     m_cInternal.SetError(MyCode, -1, "Object creation failed.");
-                    return bResult;
+                    return false;
                 }
             }
             catch (System.Exception cException)
             {
                 m_cInternal.SetError(MyCode, -1, cException.Message);
-                return bResult;
+                return false;
             }
             return true;
         }
